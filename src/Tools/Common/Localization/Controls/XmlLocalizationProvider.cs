@@ -66,7 +66,7 @@ namespace Dravevio.Tools.Common.Localization
         /// <returns>Gets the translation for the given control</returns>
         public string GetTranslation(object usercontrol, string entry)
         {
-            return this.GetTranslation(usercontrol.GetType().Namespace + "\\" + entry);
+            return this.GetTranslation(usercontrol.GetType().Namespace + "/" + entry);
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace Dravevio.Tools.Common.Localization
         /// <returns>Gets the no-value pattern for the given control</returns>
         public string GetNoValuePattern(object usercontrol, string entry)
         {
-            string entryValue = (usercontrol.GetType().Namespace + "\\" + entry).Replace(@"\s{2,}", "\\");
+            string entryValue = (usercontrol.GetType().Namespace + "/" + entry).Replace(@"\s{2,}", "\\");
 
             return string.Format("$$${0}$$$", entryValue);
         }

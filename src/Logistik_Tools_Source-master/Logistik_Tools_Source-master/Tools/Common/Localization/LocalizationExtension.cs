@@ -36,6 +36,9 @@ namespace Dravevio.Tools.Common.Localization
                 return string.Format("$$${0}$$$", Key);
             }
 
+            LocalizationManager.LanguageChangedEvent -= this.LocalizationManagerOnLanguageChanged;
+            LocalizationManager.LanguageChangedEvent += this.LocalizationManagerOnLanguageChanged;
+
             return this.GetValue(target.TargetObject);
         }
 

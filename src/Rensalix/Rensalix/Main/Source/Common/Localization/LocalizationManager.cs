@@ -49,6 +49,8 @@ namespace Dravevio.Tools.Common.Localization
             {
                 this._localizationProviders.Add(new XmlLocalizationProvider(path));
             }
+
+            InstanceContainer.Localization = this;
         }
 
         #endregion
@@ -141,6 +143,30 @@ namespace Dravevio.Tools.Common.Localization
         {
             _language = "ZH-CN";
             _languageSourceDirectory = string.Empty;
+        }
+
+        /// <summary>
+        /// Gets the translation of the first language file that holds the <paramref name="key"/>.
+        /// </summary>
+        /// <param name="control">The control whose namespace the key is looked up under.</param>
+        /// <param name="key">The key.</param>
+        /// <returns>The translation, or the no-value pattern when no language file holds the key.</returns>
+        private string GetTranslation(object control, string key)
+        {
+            string noValuePattern = string.Empty;
+
+            foreach (var provider in this._localizationProviders)
+            {
+                noValuePattern = provider.GetNoValuePattern(control, key);
+                string translation = provider.GetTranslation(control, key);
+
+                if (translation != noValuePattern)
+                {
+                    return translation;
+                }
+            }
+
+            return noValuePattern;
         }
 
         #region LanguageChanedEvent
