@@ -33,13 +33,13 @@ namespace Dravevio.Tools.Common.Localization
         public virtual string GetTranslation(string xpath)
         {
             // Normalize xpathkey
-            string lowerKeyXpath = xpath.Replace(@"\s{2,}", "\\");
-            string normaltext = string.Format("$$${0}$$$", lowerKeyXpath);
-            XmlElement document = this.Document.DocumentElement;
+            string keyXpath = xpath.Replace(@"\s{2,}", "\\");
+            string noValueText = string.Format("$$${0}$$$", keyXpath);
+            XmlElement rootElement = this.Document.DocumentElement;
 
-            if (document != null)
+            if (rootElement != null)
             {
-                XmlNodeList nodes = document.SelectNodes("/xml/" + lowerKeyXpath);
+                XmlNodeList nodes = rootElement.SelectNodes("/xml/" + keyXpath);
 
                 if (nodes != null)
                 {
@@ -50,12 +50,12 @@ namespace Dravevio.Tools.Common.Localization
 
                     if (nodes.Count > 1)
                     {
-                       throw new InvalidOperationException(string.Format("The key: '{0}' retrieved more than one xml node within the decendants of '{1}'. Please change XQUERY to get only one node.", lowerKeyXpath, this.Source));
+                       throw new InvalidOperationException(string.Format("The key: '{0}' retrieved more than one xml node within the decendants of '{1}'. Please change XQUERY to get only one node.", keyXpath, this.Source));
                     }
                 }
             }
 
-            return normaltext;
+            return noValueText;
         }
 
         /// <summary>
@@ -77,9 +77,9 @@ namespace Dravevio.Tools.Common.Localization
         /// <returns>Gets the no-value pattern for the given control</returns>
         public string GetNoValuePattern(object usercontrol, string entry)
         {
-            string entryValue = (usercontrol.GetType().Namespace + "/" + entry).Replace(@"\s{2,}", "\\");
+            string entryXpath = (usercontrol.GetType().Namespace + "/" + entry).Replace(@"\s{2,}", "\\");
 
-            return string.Format("$$${0}$$$", entryValue);
+            return string.Format("$$${0}$$$", entryXpath);
         }
 
         /// <summary>
