@@ -49,10 +49,10 @@ namespace Dravevio.Tools.Common.Localization
         /// <returns>The resulting value.</returns>
         private object GetValue(object o)
         {
-            var de = o as FrameworkElement;
-            if (de != null)
+            var element = o as FrameworkElement;
+            if (element != null)
             {
-                var root = this.GetTypedParent(de, this.FindRootType()) as FrameworkElement;
+                var root = this.GetTypedParent(element, this.FindRootType()) as FrameworkElement;
                 return LocalizationManager.Instance[root, this.Key];
             }
 
@@ -73,19 +73,19 @@ namespace Dravevio.Tools.Common.Localization
                 return null;
             }
 
-            var de = (o.Parent as FrameworkElement);
+            var parent = (o.Parent as FrameworkElement);
 
-            if (de == null)
+            if (parent == null)
             {
                 return o;
             }
 
-            if (de.GetType() == parentType)
+            if (parent.GetType() == parentType)
             {
-                return de;
+                return parent;
             }
 
-            return this.GetTypedParent(de, parentType);
+            return this.GetTypedParent(parent, parentType);
         }
 
         /// <summary>
