@@ -52,7 +52,7 @@ namespace Dravevio.Tools.Common.Localization
             var element = o as FrameworkElement;
             if (element != null)
             {
-                var root = this.GetTypedParent(element, this.FindRootType()) as FrameworkElement;
+                var root = this.GetTypedParent(element, this.FindRootType());
                 return LocalizationManager.Instance[root, this.Key];
             }
 
