@@ -18,7 +18,7 @@ namespace Dravevio.Tools.Common.Localization
 
         #region EventHandlers
 
-        #region LanguageChanedEvent
+        #region LanguageChangedEvent
         private static LocalizationManager _localizationManager;
         private static string _language;
         private static string _languageSourceDirectory;
@@ -104,7 +104,7 @@ namespace Dravevio.Tools.Common.Localization
             }
         }
 
-        #region LanguageChanedEvent
+        #region LanguageChangedEvent
 
         public static event System.EventHandler LanguageChangedEvent
         {
@@ -169,7 +169,7 @@ namespace Dravevio.Tools.Common.Localization
             return noValuePattern;
         }
 
-        #region LanguageChanedEvent
+        #region LanguageChangedEvent
         /// <summary>
         /// Sets the directory the language files are read from and reloads them.
         /// </summary>
