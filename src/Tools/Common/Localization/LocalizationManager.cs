@@ -111,24 +111,24 @@ namespace Dravevio.Tools.Common.Localization
             add
             {
                 System.EventHandler handler = _languageChanged;
-                System.EventHandler newHandler;
+                System.EventHandler expectedHandler;
                 do
                 {
-                    newHandler = handler;
+                    expectedHandler = handler;
                     handler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref _languageChanged, (System.EventHandler)System.Delegate.Combine(handler, value), handler);
                 }
-                while ((object)newHandler != (object)handler);
+                while ((object)expectedHandler != (object)handler);
             }
             remove
             {
                 System.EventHandler handler = _languageChanged;
-                System.EventHandler newHandler;
+                System.EventHandler expectedHandler;
                 do
                 {
-                    newHandler = handler;
+                    expectedHandler = handler;
                     handler = System.Threading.Interlocked.CompareExchange<System.EventHandler>(ref _languageChanged, (System.EventHandler)System.Delegate.Remove(handler, value), handler);
                 }
-                while ((object)newHandler != (object)handler);
+                while ((object)expectedHandler != (object)handler);
             }
         }
         #endregion
